@@ -5,6 +5,8 @@ using Welririx.Core.Data.ReportParameters;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
 using Welririx.Utilities;
+using MessageBoxType = Welririx.UI.Web.Controls.CmdShowMessageBox.MessageBoxType;
+using MessageBoxButton = Welririx.UI.Web.Controls.CmdShowMessageBox.MessageBoxButton;
 using System;
 using System.Collections;
 using System.Data;

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.Core.Business;
-using Welririx.Core.ServerApplication;
 using Welririx.Core.Component;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Server;

@@ -454,7 +454,7 @@ namespace Welririx.Billing
 								ILineItemPendingStates objLIPendingState = ServerApplication.NewComponent<ILineItemPendingStates>();
 								LineItemPendingStateAction lienAction = new LineItemPendingStateAction();
 								resReturn += objLIPendingState.GetBudgetBillingPendingStateAction(
-									LineItemPendingStatus.Lien, out lienAction);
+									LineItemPendingStatus.Lien, ref lienAction);
 
 								//Check whether the BB to Lien is disallowed or required warning.
 								if (resReturn.IsSuccess)
