@@ -124,7 +124,7 @@ namespace Welririx.UI.Web.Controls
 		public Func<RecordSelectionArgs, DataTable> RecordSelectionDelegate { get; set; }
 		public List<GridRow> SelectedRows = new List<GridRow>();
 		public Grid Grid { get { return m_grid; } }
-		public IList<DataRow> Rows { get { return m_table.Rows.Cast<DataRow>().ToList(); } }
+		public DataTable Table { get { return m_table; } }
 
 		public Result AddData(FreeFormPager pager, bool append, bool keepSelection, bool keepSort)
 		{

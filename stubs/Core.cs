@@ -144,7 +144,8 @@ namespace Welririx.Core
 			var table = new Dictionary<string, string>();
 			if (owner != null)
 			{
-				string path = Path.Combine(Path.GetDirectoryName(owner.GetType().Assembly.Location), "Resources", owner.GetType().Name + ".xml");
+				string folder = Path.GetDirectoryName(new Uri(owner.GetType().Assembly.CodeBase).LocalPath);
+				string path = Path.Combine(folder, "Resources", owner.GetType().Name + ".xml");
 				if (File.Exists(path))
 				{
 					foreach (XElement entry in XDocument.Load(path).Root.Elements("String"))
