@@ -291,12 +291,12 @@ namespace Welririx.Billing
 		private static LineItemPendingStateAction MostRestrictiveAction(DataRow item, bool isLien, IEnumerable<ILineItemPendingStatesSetup> setups)
 		{
 			string[] ownKeys = isLien ? new[] { "AddressLienKey", "ParcelLienKey" } : new[] { "CollectionsKey" };
-			if (ownKeys.Any(k => (int)item[k] > 1))
+			if (ownKeys.Any(k => Converter.CastToInt(item[k]) > 1))
 			{
 				return LineItemPendingStateAction.Disallow;
 			}
 			LineItemPendingStateAction action = LineItemPendingStateAction.Allow;
-			foreach (KeyValuePair<string, LineItemPendingStatus> pending in m_PendingStates.Where(p => (int)item[p.Key] > 1))
+			foreach (KeyValuePair<string, LineItemPendingStatus> pending in m_PendingStates.Where(p => Converter.CastToInt(item[p.Key]) > 1))
 			{
 				ILineItemPendingStatesSetup setup = setups.FirstOrDefault(s => s.PendingProcess == pending.Value);
 				LineItemPendingStateAction setupAction = setup == null ? action : isLien ? setup.LienAction : setup.CollectionsAction;
