@@ -30,6 +30,7 @@ namespace Welririx.Host
 			ServerApplication.ConfigContext.Configs["Billing"] = billing;
 			ServerApplication.LogEntry = message => Console.WriteLine("log: " + message);
 			FreeFormPager.DefaultPageSize = 5;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 
 			var session = new WebSession(new AccessUser(Environment.UserName));
 			string line;
