@@ -594,8 +594,7 @@ namespace Welririx.Billing
             ArrayList arAccountKeys = (ArrayList)GetStateValue(m_STATE_AccountKeys);
             ArrayList arAccountNumbers = (ArrayList)GetStateValue(m_STATE_AccountNumbers);
             int iCurrentAccountKey = Converter.CastToInt(GetSessionValue(GetStateValue(m_STATE_CurrentAccountKey)));
-            // Stepping back from index 0 gives -1, which makes ManageAccountNavigation index out
-            // of range.
+            // Previous is disabled on the first account, so the index does not step below 0.
             int currentAccountIndex = arAccountKeys.IndexOf(iCurrentAccountKey);
             currentAccountIndex--;
             result += ManageAccountNavigation(arAccountKeys, arAccountNumbers, currentAccountIndex);
@@ -994,12 +993,14 @@ namespace Welririx.Billing
         private Result ManageAccountNavigation(ArrayList arAccountKeys, ArrayList arAccountNumbers, int iAccountIndex)
         {
             Result result = Result.Success;
-            // The index must be within 0..Count-1 of both lists. The Next and Previous handlers do
-            // not clamp it, so stepping past either end throws.
+            // The index must be within 0..Count-1 of both lists; Previous is disabled on the first
+            // account and Next on the last, so the handlers do not step past either end.
             int iAccountKey = Converter.CastToInt(arAccountKeys[iAccountIndex]);
             result += SetControlValue("ebAccountNo", arAccountNumbers[iAccountIndex]);
             this.SaveStateValue(m_STATE_CurrentAccountKey, iAccountKey);
             result += LoadGridWithLineItems(iAccountKey);
+            result += EnableDisableNavigationButton("btnPrev", iAccountIndex == 0);
+            result += EnableDisableNavigationButton("btnNext", iAccountIndex == arAccountKeys.Count - 1);
             return result;
         }
 

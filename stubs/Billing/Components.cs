@@ -280,7 +280,7 @@ namespace Welririx.Billing
 			foreach (var item in items)
 			{
 				DataRow row = item.Key;
-				lineItems.Rows.Add(row["LineItemKey"], row["BillType"], row["BillNumber"], row["BillDate"], row["LineItemType"], row["LineItemNumber"], row["TranAmt"], item.Value.ToString());
+				lineItems.Rows.Add(row["LineItemKey"], row["BillType"], row["BillNumber"], row["BillDate"], row["LineItemType"], row["LineItemNumber"], row["TranAmt"], item.Value == LineItemPendingStateAction.Warn ? "Warn" : "Allow");
 				lineItemKeys.Add(row["LineItemKey"]);
 				TotalCollectionOrLienEntryAmount += (decimal)row["TranAmt"];
 			}
