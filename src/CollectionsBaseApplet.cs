@@ -303,7 +303,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result = ((GridState)grid).AddData(pager, false, false, false);
+                    result += ((GridState)grid).AddData(pager, false, false, false);
                     pager.SetClean();
                     ((GridState)grid).Refresh(true);
                     ((GridState)grid).ClearSelections();

@@ -9,6 +9,7 @@ namespace Welririx.Billing.Tests
 	{
 		public CollectLienSpecificTests()
 		{
+			Setup("Dispute", "DoNotAllow", "Disallow");
 			Schemes(50m, 2, "STD", "Liens");
 			Account(2);
 			LineItem(11, 2, 30m);

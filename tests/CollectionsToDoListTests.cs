@@ -70,7 +70,7 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
-		public void WithoutPendingStateSetupShowsTheNotSetUpMessage()
+		public void WithoutPendingStateSetupOpenAndRefreshShowTheNotSetUpMessage()
 		{
 			BillingStore.Table("PendingStateSetup").Clear();
 			Account(2);
@@ -80,6 +80,9 @@ namespace Welririx.Billing.Tests
 
 			Assert.Equal(Text("CollectionsToDoListApplet", "LIPSNotSetup"), Message);
 			Assert.Equal(new[] { "" }, Column("COLLECTIONTranAmt"));
+			Ok(Session.Answer("OK"));
+			Ok(Session.Refresh());
+			Assert.Equal(Text("CollectionsToDoListApplet", "LIPSNotSetup"), Message);
 		}
 
 		[Fact]
