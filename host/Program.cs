@@ -163,6 +163,11 @@ namespace Welririx.Host
 				string mark = grid.State.SelectedRows.Any(r => r.Row == row) ? "*" : " ";
 				Console.WriteLine("  " + mark + (i + 1).ToString().PadLeft(3) + "  " + string.Join(" | ", columns.Select(c => Format(row[c.Name]))));
 			}
+			int past = grid.State.SelectedRows.Count(r => r.Row.Table != table);
+			if (past > 0)
+			{
+				Console.WriteLine("  (" + past + " selected past the loaded rows)");
+			}
 		}
 
 		private static void ShowCommands(Page page)

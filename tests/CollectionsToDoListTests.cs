@@ -41,6 +41,21 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
+		public void SelectingPastTheLoadedPageFetchesThoseRows()
+		{
+			for (int key = 2; key <= 5; key++)
+			{
+				Account(key);
+			}
+			FreeFormPager.DefaultPageSize = 2;
+			Ok(Session.OpenToDo(m_Applet));
+
+			Ok(Session.Select(1, 4));
+
+			Assert.Equal(new[] { "2", "5" }, Selected("COLLECTIONAccountKey"));
+		}
+
+		[Fact]
 		public void TotalsOnlyLineItemsWhoseMostRestrictiveActionAllowsCollections()
 		{
 			Account(2);
