@@ -152,7 +152,7 @@ namespace Welririx.UI.Web
 
 		public Result OpenMessageBox(string message, MessageBoxType type, EventDelegate callback, MessageBoxButton defaultButton)
 		{
-			Session.MessageBox = new MessageBox(message, type, callback, defaultButton);
+			Session.MessageBox = new MessageBox(message, type, callback);
 			return Result.Success;
 		}
 		#endregion

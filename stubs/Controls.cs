@@ -123,7 +123,6 @@ namespace Welririx.UI.Web.Controls
 
 		public Func<RecordSelectionArgs, DataTable> RecordSelectionDelegate { get; set; }
 		public List<GridRow> SelectedRows = new List<GridRow>();
-		public Grid Grid { get { return m_grid; } }
 		public DataTable Table { get { return m_table; } }
 
 		public Result AddData(FreeFormPager pager, bool append, bool keepSelection, bool keepSort)
