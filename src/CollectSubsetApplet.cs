@@ -541,9 +541,9 @@ namespace Welririx.Billing
                 result += lineItemPendingStates.GetBudgetBillingPendingStateAction(liStatus, ref lineItemStateAction);
                 if (result.IsSuccess)
                 {
-                    // A Hold action always skips the account. When Warn skipping is requested, any
-                    // action other than Warn also skips it.
-                    if ( (excludeWarnAccounts && lineItemStateAction != LineItemPendingStateAction.Warn) 
+                    // A Hold action always skips the account. When Warn skipping is requested, a
+                    // Warn action also skips it.
+                    if ( (excludeWarnAccounts && lineItemStateAction == LineItemPendingStateAction.Warn) 
                         || lineItemStateAction == LineItemPendingStateAction.Hold
                         )
                     {

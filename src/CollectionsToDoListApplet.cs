@@ -806,11 +806,9 @@ namespace Welririx.Billing
                         if (account != null)
                         {
                             account.AccountKey = AccountKey;
-                            result = result + account.LoadByKey();
-                            // The result builds up across the loop, so after one failed load this
-                            // test fails for every later account too, and those accounts are
-                            // listed as failed rather than removed.
-                            if (result.IsSuccess)
+                            Result loadResult = account.LoadByKey();
+                            result = result + loadResult;
+                            if (loadResult.IsSuccess)
                             {
                                 // Removal only clears the eligible flag, so the account drops off
                                 // this list after the refresh.

@@ -685,11 +685,10 @@ namespace Welririx.Billing
 						if (account != null)
 						    {
 							account.AccountKey = accountKey;
-							resReturn += account.LoadByKey();
-							// Because resReturn accumulates, one failed load can also affect how
-							// later iterations evaluate IsSuccess. Keys that fail to load are
-							// collected and reported together.
-							if (resReturn.IsSuccess)
+							Result loadResult = account.LoadByKey();
+							resReturn += loadResult;
+							// Keys that fail to load are collected and reported together.
+							if (loadResult.IsSuccess)
 							    {
 								account.IsLienEligible = false;
 								resReturn += account.Update();

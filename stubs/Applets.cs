@@ -27,7 +27,6 @@ namespace Welririx.UI.Web.Applets
 	public interface IToDoList
 	{
 		Result InitializeToDoListGrid(Grid oGrid, IAccessUser oUser, StringDictionary oParameters);
-		Result OnValidate();
 		Result PopulateToDoListActionCommands(MenuCommandCollection oCommands);
 		Result UpdateToDoListGrid(string sGridId, GridState oGridState, IAccessUser oUser, StringDictionary oParameters);
 	}
@@ -189,7 +188,7 @@ namespace Welririx.UI.Web
 		public Result OpenGenericSearchWindow(EventDelegate callback, bool show, bool autoSearch, string moniker, string path)
 		{
 			var lookup = new Welririx.Search.GenericSearchApplet(path.Split('.')[0]) { Session = Session, ParentCallback = callback };
-			return lookup.InitView(true, true, null);
+			return lookup.InitView(null);
 		}
 		#endregion
 	}
@@ -229,18 +228,35 @@ namespace Welririx.UI.Web
 
 		private Result Load(object key)
 		{
-			Result result = ((IBusinessComponent)CompList.GetByID(m_componentId)).LoadByKey(key);
+			Result result = (Result)WebSession.Invoke(CompList.GetByID(m_componentId), "LoadByKey", key);
 			Show();
 			return result;
 		}
 
-		/// <summary>Shows the component's fields in the edit boxes named "eb" + field.</summary>
+		/// <summary>The edit boxes named "eb" + a field of the component's row.</summary>
+		private IEnumerable<EditBox> Boxes(DataRow row)
+		{
+			return WebSession.AllControls(Window.View).OfType<EditBox>().Where(b => row != null && row.Table.Columns.Contains(b.ID.Substring(2)));
+		}
+
+		/// <summary>Shows the component's fields in their edit boxes.</summary>
 		private void Show()
 		{
 			DataRow row = ((IBusinessComponent)CompList.GetByID(m_componentId)).Row;
-			foreach (EditBox box in WebSession.AllControls(Window.View).OfType<EditBox>().Where(b => row != null && row.Table.Columns.Contains(b.ID.Substring(2))))
+			foreach (EditBox box in Boxes(row))
 			{
 				box.Text = Converter.CastToString(row[box.ID.Substring(2)]);
+			}
+		}
+
+		/// <summary>Writes the edit boxes back into the component's fields, as the page posts them; an empty box gives no value.</summary>
+		internal void Post()
+		{
+			DataRow row = ((IBusinessComponent)CompList.GetByID(m_componentId)).Row;
+			foreach (EditBox box in Boxes(row))
+			{
+				DataColumn column = row.Table.Columns[box.ID.Substring(2)];
+				row[column] = box.Text.Length == 0 ? DBNull.Value : Convert.ChangeType(box.Text, column.DataType);
 			}
 		}
 	}
@@ -260,10 +276,7 @@ namespace Welririx.Search
 	{
 		protected virtual string PageUrl { get { return null; } }
 
-		public virtual Result InitView(object initialText)
-		{
-			return InitView(true, initialText != null, PageUrl);
-		}
+		public abstract Result InitView(object initialText);
 
 		public Result InitView(bool show, bool autoSearch, string url)
 		{
@@ -308,5 +321,11 @@ namespace Welririx.Search
 		}
 
 		protected override string Entity { get { return m_entity; } }
+
+		/// <summary>Opens the lookup listing every row.</summary>
+		public override Result InitView(object initialText)
+		{
+			return InitView(true, true, null);
+		}
 	}
 }

@@ -158,9 +158,13 @@ namespace Welririx.UI.Web.Controls
 			return m_pager != null && m_pager.NextPage();
 		}
 
-		/// <summary>Selects rows by zero-based index; rows past the loaded ones come from RecordSelectionDelegate.</summary>
-		public void SelectRows(IEnumerable<int> indexes)
+		/// <summary>Selects rows by zero-based index; rows past the loaded ones come from RecordSelectionDelegate. More than MaxSelectCount is refused.</summary>
+		public Result SelectRows(ICollection<int> indexes)
 		{
+			if (m_grid.MaxSelectCount > 0 && indexes.Count > m_grid.MaxSelectCount)
+			{
+				return new Result(1, ResultSeverity.Error, "At most " + m_grid.MaxSelectCount + " rows can be selected.");
+			}
 			SelectedRows.Clear();
 			foreach (int index in indexes)
 			{
@@ -173,6 +177,7 @@ namespace Welririx.UI.Web.Controls
 					SelectedRows.AddRange(RecordSelectionDelegate(new RecordSelectionArgs { From = index, To = index }).Rows.Cast<DataRow>().Select(r => new GridRow(r)));
 				}
 			}
+			return Result.Success;
 		}
 
 		public void SelectRowByKey(int key, bool select)

@@ -68,8 +68,7 @@ namespace Welririx.Core
 
 	public class ResultException : Exception
 	{
-		public ResultException(Result result) : base(result.Description) { Result = result; }
-		public Result Result { get; private set; }
+		public ResultException(Result result) : base(result.Description) { }
 	}
 
 	public static class Converter
@@ -195,7 +194,6 @@ namespace Welririx.Core.Business
 	{
 		AccessControl.IAccessUser User { get; set; }
 		System.Data.DataRow Row { get; }
-		Result LoadByKey(object key);
 	}
 }
 

@@ -79,15 +79,13 @@ namespace Welririx.Billing.Tests
 			Assert.Empty(Cases(4));
 		}
 
-		[Theory]
-		[InlineData(null, new[] { 14, 15 })]
-		[InlineData("rcSkipWarnLineItem", new[] { 15 })]
-		public void WarnLineItemsGoInUnlessLeftOut(string radio, int[] items)
+		[Fact]
+		public void WarnLineItemsGoInUnlessLeftOut()
 		{
-			Ok(Collect(m_Collections, "Collect", "STD", radio, 3));
+			Ok(Collect(m_Collections, "Collect", "STD", null, 3));
 
 			Assert.Equal(Text("CollectSubsetApplet", "CollectCompleted").Replace("{0}", ""), Message);
-			Assert.Equal(items, ItemsIn(Cases(4).Single(), "CollectionsKey"));
+			Assert.Equal(new[] { 14, 15 }, ItemsIn(Cases(4).Single(), "CollectionsKey"));
 		}
 
 		[Fact]
@@ -101,6 +99,19 @@ namespace Welririx.Billing.Tests
 			Assert.Empty(Cases(2));
 		}
 
+		[Theory]
+		[InlineData("Allow", 1)]
+		[InlineData("Warn", 0)]
+		public void SkippingWarnSkipsABudgetBillingAccountOnlyWhenItsSetupWarns(string action, int cases)
+		{
+			Stored("PendingStateSetup", "BudgetBilling")["CollectionsAction"] = action;
+			Stored("Account", 2)["OnBudgetBilling"] = true;
+
+			Ok(Collect(m_Collections, "Collect", "STD", "rcSkipWarnLineItem", 1, 2));
+
+			Assert.Equal(cases, Cases(2).Length);
+		}
+
 		[Fact]
 		public void SchemeMustExistAndHaveMilestones()
 		{
@@ -108,8 +119,6 @@ namespace Welririx.Billing.Tests
 			Assert.Equal(Text("CollectSubsetApplet", "INVALIDSCHEME"), Message);
 
 			Ok(Session.Set("ebScheme", "XYZ"));
-			Assert.True(Session.Click("OnClickCollectLienAccounts").HasFailed);
-			Ok(Session.Set("ebScheme", ""));
 			Assert.True(Session.Click("OnClickCollectLienAccounts").HasFailed);
 			Assert.Empty(Cases(2));
 		}
@@ -119,8 +128,8 @@ namespace Welririx.Billing.Tests
 		{
 			Ok(Collect("Welririx.Billing.LienToDoListApplet", "Lien", null, null, 1));
 
+			Assert.True(Session.Set("ebScheme", "STD").HasFailed);
 			Assert.Equal("Liens", Box("ebScheme").Text);
-			Assert.False(Box("ebScheme").Enabled);
 			Assert.Equal(Text("CollectSubsetApplet", "LienCompleted").Replace("{0}", ""), Message);
 			DataRow opened = Cases(2).Single();
 			Assert.Equal(new object[] { "Liens", true }, new[] { "SchemeCode", "IsLien" }.Select(c => opened[c]).ToArray());

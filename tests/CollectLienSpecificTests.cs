@@ -23,7 +23,10 @@ namespace Welririx.Billing.Tests
 			Ok(Session.OpenToDo(applet));
 			Ok(Session.Select(1));
 			Ok(Session.Command(command));
-			Ok(Session.Set("ebScheme", "STD"));
+			if (command == "Collect Specific")
+			{
+				Ok(Session.Set("ebScheme", "STD"));
+			}
 			Ok(Session.Set("ebStatus", "OPEN"));
 		}
 

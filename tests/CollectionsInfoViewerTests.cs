@@ -50,18 +50,20 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Theory]
-		[InlineData("MJONES", 2)]
-		[InlineData("JSMITH", 1)]
-		public void SaveAddsAHistoryEntryOnlyWhenTheResolverDiffersFromTheNewest(string newestResolver, int entries)
+		[InlineData("ebResolvedBy", "CLARA", "ResolvedBy", 3)]
+		[InlineData("ebComments", "Called twice", "Comments", 2)]
+		public void SaveStoresWhatWasTypedAndAddsAHistoryEntryOnlyWhenTheResolverChanged(string box, string typed, string column, int entries)
 		{
-			BillingStore.Add("DelinquencyHistory", "DelinquencyHistoryKey", 41, "CollectionsKey", 4, "ResolvedBy", newestResolver, "ResolvedDate", m_Resolved, "AddedDateTime", new DateTime(2026, 2, 1));
+			BillingStore.Add("DelinquencyHistory", "DelinquencyHistoryKey", 41, "CollectionsKey", 4, "ResolvedBy", "JSMITH", "ResolvedDate", m_Resolved, "AddedDateTime", new DateTime(2026, 2, 1));
 			Ok(Session.OpenInfoViewer("Welririx.Billing.CollectionsInfoViewerApplet", 4));
+			Ok(Session.Set(box, typed));
 
 			Ok(Session.Click("OnClickSaveCollections"));
 
-			Assert.Equal(entries + 1, History(4).Length);
+			Assert.Equal(typed, Stored("Collections", 4)[column]);
+			Assert.Equal(entries, History(4).Length);
 			DataRow newest = History(4).OrderBy(h => (DateTime)h["AddedDateTime"]).Last();
-			Assert.Equal(new object[] { "JSMITH", m_Resolved }, new[] { newest["ResolvedBy"], newest["ResolvedDate"] });
+			Assert.Equal(new[] { Stored("Collections", 4)["ResolvedBy"], m_Resolved }, new[] { newest["ResolvedBy"], newest["ResolvedDate"] });
 		}
 
 		[Fact]

@@ -49,16 +49,19 @@ namespace Welririx.Billing.Tests
 			Assert.True((bool)Stored("Account", 2)["IsCollectionsEligible"]);
 		}
 
-		[Fact]
-		public void RemoveNamesAnAccountThatCannotBeLoaded()
+		[Theory]
+		[InlineData(m_Collections, "IsCollectionsEligible")]
+		[InlineData(m_Lien, "IsLienEligible")]
+		public void RemoveNamesAnAccountThatCannotBeLoadedAndRemovesTheOthers(string applet, string flag)
 		{
-			Ok(Session.OpenToDo(m_Lien));
-			Ok(Session.Select(2));
+			Ok(Session.OpenToDo(applet));
+			Ok(Session.Select(2, 3));
 			Stored("Account", 3).Delete();
 			Session.Command("Remove");
 			Session.Answer("Yes");
 
 			Assert.Equal("Cannot load accounts having following AccountsKeys 3.", Message);
+			Assert.False((bool)Stored("Account", 4)[flag]);
 		}
 
 		[Fact]

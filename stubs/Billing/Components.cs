@@ -48,11 +48,6 @@ namespace Welririx.Billing
 		{
 			return Row[column] is DBNull ? NullDefault.DateTimeDefault : (DateTime)Row[column];
 		}
-
-		public virtual Result LoadByKey(object key)
-		{
-			return LoadRow(GetType().Name, key);
-		}
 	}
 
 	/// <summary>A text field of a row seen as an employee or as a code.</summary>
@@ -120,7 +115,7 @@ namespace Welririx.Billing
 
 		public Result LoadCollectionEligibleAccounts(int accountKey, DateTime asOf, ref FreeFormPager accounts)
 		{
-			accounts = new FreeFormPager(EligibleAccounts("COLLECTION", "IsCollectionsEligible", accountKey));
+			accounts = new FreeFormPager(EligibleAccounts("COLLECTION", "IsCollectionsEligible"));
 			return Result.Success;
 		}
 
@@ -132,7 +127,7 @@ namespace Welririx.Billing
 
 		public Result LoadLienEligibleAccounts(int accountKey, DateTime asOf, out FreeFormPager accounts)
 		{
-			accounts = new FreeFormPager(EligibleAccounts("LIEN", "IsLienEligible", accountKey));
+			accounts = new FreeFormPager(EligibleAccounts("LIEN", "IsLienEligible"));
 			return Result.Success;
 		}
 
@@ -142,8 +137,8 @@ namespace Welririx.Billing
 			return Result.Success;
 		}
 
-		/// <summary>The flagged accounts (one account only when a key is given), in the grid's columns.</summary>
-		private static DataTable EligibleAccounts(string prefix, string flag, int accountKey)
+		/// <summary>The flagged accounts, in the grid's columns.</summary>
+		private static DataTable EligibleAccounts(string prefix, string flag)
 		{
 			var table = new DataTable();
 			table.Columns.Add(prefix + "AccountKey", typeof(int));
@@ -152,7 +147,7 @@ namespace Welririx.Billing
 			table.Columns.Add(prefix + "Route");
 			table.Columns.Add(prefix + "Cycle");
 			table.Columns.Add(prefix + "Address");
-			foreach (DataRow account in BillingStore.Table("Account").Rows.Cast<DataRow>().Where(a => (bool)a[flag] && (accountKey == 0 || (int)a["AccountKey"] == accountKey)))
+			foreach (DataRow account in BillingStore.Table("Account").Rows.Cast<DataRow>().Where(a => (bool)a[flag]))
 			{
 				table.Rows.Add(account["AccountKey"], account["AccountNumber"], null, null, null, account["Address"]);
 			}
@@ -392,7 +387,7 @@ namespace Welririx.Billing
 
 		public Result LoadByKey() { return LoadRow("Collections", CollectionsKey); }
 
-		public override Result LoadByKey(object key)
+		public Result LoadByKey(object key)
 		{
 			CollectionsKey = Converter.CastToInt(key);
 			return LoadByKey();
