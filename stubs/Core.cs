@@ -189,7 +189,7 @@ namespace Welririx.Core.Business
 		string Code { get; }
 	}
 
-	/// <summary>A business component that the framework creates for a user, loads by key and shows.</summary>
+	/// <summary>A business component that the framework creates for a user and shows.</summary>
 	public interface IBusinessComponent
 	{
 		AccessControl.IAccessUser User { get; set; }
