@@ -581,9 +581,9 @@ namespace Welririx.Billing
             ArrayList arAccountNumbers = (ArrayList)GetStateValue(m_STATE_AccountNumbers);
             int iCurrentAccountKey = Converter.CastToInt(GetSessionValue(GetStateValue(m_STATE_CurrentAccountKey)));
             // IndexOf returns -1 when the current key is not in the list. The increment then
-            // yields index 0.
+            // yields index 0. On the last account the index stays there.
             int currentAccountIndex = arAccountKeys.IndexOf(iCurrentAccountKey);
-            currentAccountIndex++;
+            currentAccountIndex = Math.Min(currentAccountIndex + 1, arAccountKeys.Count - 1);
             result += ManageAccountNavigation(arAccountKeys, arAccountNumbers, currentAccountIndex);
             return result;
         }
@@ -594,9 +594,9 @@ namespace Welririx.Billing
             ArrayList arAccountKeys = (ArrayList)GetStateValue(m_STATE_AccountKeys);
             ArrayList arAccountNumbers = (ArrayList)GetStateValue(m_STATE_AccountNumbers);
             int iCurrentAccountKey = Converter.CastToInt(GetSessionValue(GetStateValue(m_STATE_CurrentAccountKey)));
-            // Previous is disabled on the first account, so the index does not step below 0.
+            // On the first account the index stays at 0.
             int currentAccountIndex = arAccountKeys.IndexOf(iCurrentAccountKey);
-            currentAccountIndex--;
+            currentAccountIndex = Math.Max(currentAccountIndex - 1, 0);
             result += ManageAccountNavigation(arAccountKeys, arAccountNumbers, currentAccountIndex);
             return result;
         }
@@ -994,7 +994,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
             // The index must be within 0..Count-1 of both lists; Previous is disabled on the first
-            // account and Next on the last, so the handlers do not step past either end.
+            // account and Next on the last, and the handlers stop at either end.
             int iAccountKey = Converter.CastToInt(arAccountKeys[iAccountIndex]);
             result += SetControlValue("ebAccountNo", arAccountNumbers[iAccountIndex]);
             this.SaveStateValue(m_STATE_CurrentAccountKey, iAccountKey);

@@ -313,7 +313,7 @@ namespace Welririx.Billing
 
         /// <summary>
         /// Loads every history entry for the case, newest first by AddedDateTime, and copies entry
-        /// 0 into a new component.
+        /// 0, when there is one, into a new component.
         /// </summary>
         private Result LoadAccountLatestCollectionHistoryByCollectionKey(int iCollectionsKey, out IDelinquencyHistory objDelinquencyHis)
         {
@@ -336,9 +336,9 @@ namespace Welririx.Billing
 
                 result += objDHC.Load(null, whereCol, orderCol);
 
-                if (result.IsSuccess)
+                // A case without history keeps the new, empty entry.
+                if (result.IsSuccess && !result.IsNoDataFound)
                 {
-                    // Relies on the load returning at least one row when it succeeds.
                     objDelinquencyHis.CopyFrom(objDHC[0]);
                 }
             }

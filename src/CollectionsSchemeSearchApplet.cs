@@ -137,8 +137,7 @@ namespace Welririx.Billing
 
             object oAdjustmentTypeMoninker = this.GetStateValue(m_STATE_SchemeCode);
             string strAdjustmentType = NullDefault.StringDefault;
-            // A missing saved code only means the lookup opened without initial text, yet this
-            // branch still adds an error result with code 2.
+            // A missing saved code only means the lookup opened without initial text.
             if (oAdjustmentTypeMoninker != null)
             {
                 strAdjustmentType = Converter.CastToString(oAdjustmentTypeMoninker);
@@ -149,10 +148,10 @@ namespace Welririx.Billing
                 {
                     ebScheme.Text = strAdjustmentType;
                 }
-            }
-            else
-            {
-                result = result + new Result(this, 2, ResultSeverity.Error, "Could not able to find Scheme Code edit box in InitialLoad().");
+                else
+                {
+                    result = result + new Result(this, 2, ResultSeverity.Error, "Could not able to find Scheme Code edit box in InitialLoad().");
+                }
             }
 
 

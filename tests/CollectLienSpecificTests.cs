@@ -49,6 +49,9 @@ namespace Welririx.Billing.Tests
 			Assert.Equal(new[] { "11", "12", "13" }, Column("gcLineItemKey"));
 			Assert.Equal("Collections Amount", Grid.Columns["gcDelinquentBalance"].DisplayName);
 			Assert.True(Disabled("btnPrev") && Disabled("btnNext"));
+			Ok(Session.Click("OnClickShowPreviousAccount"));
+			Ok(Session.Click("OnClickShowNextAccount"));
+			Assert.Equal("N2", Box("ebAccountNo").Text);
 			Ok(Session.Select(1, 2));
 			Ok(Session.Click("OnClickCollectLienAccounts"));
 

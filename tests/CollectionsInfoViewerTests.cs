@@ -67,6 +67,18 @@ namespace Welririx.Billing.Tests
 		}
 
 		[Fact]
+		public void SaveWritesTheFirstHistoryEntryOfACaseWithoutHistory()
+		{
+			BillingStore.Add("Collections", "CollectionsKey", 5, "Resolution", "PAID", "ResolvedBy", "JSMITH", "ResolveDate", m_Resolved);
+			Ok(Session.OpenInfoViewer("Welririx.Billing.CollectionsInfoViewerApplet", 5));
+
+			Ok(Session.Click("OnClickSaveCollections"));
+
+			DataRow entry = History(5).Single();
+			Assert.Equal(new object[] { "JSMITH", m_Resolved }, new[] { entry["ResolvedBy"], entry["ResolvedDate"] });
+		}
+
+		[Fact]
 		public void StatusLookupFillsTheStatusBox()
 		{
 			Ok(Session.OpenInfoViewer("Welririx.Billing.CollectionsInfoViewerApplet", 2));

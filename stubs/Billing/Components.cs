@@ -395,12 +395,13 @@ namespace Welririx.Billing
 
 		public Result Update() { return UpdateRow(); }
 
-		/// <summary>Updates the case and adds the history entry.</summary>
+		/// <summary>Updates the case and adds the history entry to it.</summary>
 		public Result UpdateCollections(IDelinquencyHistory history)
 		{
 			Result result = Update();
 			DataRow entry = BillingStore.Table("DelinquencyHistory").Rows.Add(((DelinquencyHistory)history).Row.ItemArray);
 			entry["DelinquencyHistoryKey"] = BillingStore.NextKey("DelinquencyHistory");
+			entry["CollectionsKey"] = CollectionsKey;
 			entry["AddedDateTime"] = DateTime.Now;
 			return result;
 		}
@@ -408,6 +409,12 @@ namespace Welririx.Billing
 
 	public class DelinquencyHistory : BillingComponent, IDelinquencyHistory
 	{
+		/// <summary>A new entry starts as an empty row.</summary>
+		public DelinquencyHistory()
+		{
+			Row = BillingStore.Table("DelinquencyHistory").NewRow();
+		}
+
 		public IEmployeeBase ResolvedBy { get { return new RowField(Row, "ResolvedBy"); } }
 
 		public DateTime ResolvedDate
