@@ -226,7 +226,7 @@ namespace Welririx.Billing
 			    {
 				resReturn = new Result(
 					      this,
-					      2L,
+					      ResultCodesApplet.FAILEDOperation,
 					      ResultSeverity.Error,
 					      "FAILED to retrieve GridId in OnClickRemoveAccounts().");
 			    }
@@ -301,7 +301,7 @@ namespace Welririx.Billing
 			    }
 			else
 			    {
-				resReturn += new Result(this, 2L, ResultSeverity.Error, "FAILED to retrieve GridId in OnClickRefreshAccounts().");
+				resReturn += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "FAILED to retrieve GridId in OnClickRefreshAccounts().");
 			    }
 
 			return resReturn;
@@ -386,7 +386,7 @@ namespace Welririx.Billing
 			    }
 			else
 			    {
-				resReturn += new Result(this, 2L,
+				resReturn += new Result(this, ResultCodesApplet.FAILEDOperation,
 							ResultSeverity.Error,
 							"Unable to read resource file in DisplayMessage.");
 			    }
@@ -409,7 +409,7 @@ namespace Welririx.Billing
 			    {
 				resReturn += new Result(
 						 this,
-						 1L,
+						 ResultCodesApplet.NOTFOUNDControl,
 						 ResultSeverity.Error,
 						 "Control " + p_sGridId + " NOT FOUND in GetGridState.");
 			    }
@@ -510,7 +510,7 @@ namespace Welririx.Billing
 			    {
 				resReturn = new Result(
 					      this,
-					      2L,
+					      ResultCodesApplet.FAILEDOperation,
 					      ResultSeverity.Error,
 					      "FAILED to retrieve GridId in LienAccountsBasedOnAction().");
 			    }
@@ -619,7 +619,7 @@ namespace Welririx.Billing
 			    }
 			catch (Exception a_exc)
 			    {
-				resReturn += new Result(this, 4L, ResultSeverity.Error,
+				resReturn += new Result(this, ResultCodesApplet.SystemExceptions, ResultSeverity.Error,
 							"Unhandled Exceptions in GetMostRestrictedPendingStateAction." + a_exc.Message);
 			    }
 
@@ -714,7 +714,7 @@ namespace Welririx.Billing
 			    {
 				resReturn = new Result(
 					      this,
-					      2L,
+					      ResultCodesApplet.FAILEDOperation,
 					      ResultSeverity.Error,
 					      "FAILED to retrieve GridId in OnClickRemoveAccounts().");
 			    }
