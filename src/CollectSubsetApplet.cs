@@ -1062,13 +1062,13 @@ namespace Welririx.Billing
         /// The collections process will be the CollectFromAll type.
         /// </summary>
         /// <param name="accountKey">The Account Key of the account being sent for collections processing.</param>
-        /// <param name="schemaCode">The Collections Scheme Code to be applied during processing.</param>
+        /// <param name="schemeCode">The Collections Scheme Code to be applied during processing.</param>
         /// <param name="status">The Status of the delinquent bills being processed. (Within Account Detail this is the CollectionsFilingState)</param>
         /// <returns>Result.Success</returns>
-        private Result ProcessCollectLienAccounts(int accountKey, string schemaCode, string status, decimal entryAmount, ArrayList lineItemKeys, PageAction action, bool skippedAccountFlaggedAsWarn, bool skippedLineItemsFlaggedAsWarn, out bool sSkippedThisAccount)
+        private Result ProcessCollectLienAccounts(int accountKey, string schemeCode, string status, decimal entryAmount, ArrayList lineItemKeys, PageAction action, bool skippedAccountFlaggedAsWarn, bool skippedLineItemsFlaggedAsWarn, out bool bSkippedThisAccount)
         {
             Result result = Result.Success;
-            sSkippedThisAccount = NullDefault.BoolDefault;
+            bSkippedThisAccount = NullDefault.BoolDefault;
             // A null key list means a whole-account action, so the line items are gathered here
             // with the minimum and Warn options applied. The specific modes pass in the user's
             // selection instead.
@@ -1084,7 +1084,7 @@ namespace Welririx.Billing
                 IAccountDelinquency accountDelinquency = ServerApplication.NewComponent<IAccountDelinquency>(this.CurrentUser);
                 //isLien is defined based on whether in the chain of Action
                 bool isLien = ((action == PageAction.Collect || action == PageAction.CollectSpecific) ? false : true);
-                result += accountDelinquency.InitiateCollectionsForAccount(accountKey, schemaCode, lineItemKeys, CollectionsProcessType.CollectFromAll, status, isLien);
+                result += accountDelinquency.InitiateCollectionsForAccount(accountKey, schemeCode, lineItemKeys, CollectionsProcessType.CollectFromAll, status, isLien);
                 if (!result.IsSuccess)
                 {
                     result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, action.ToString() + " process failed for Account Key " + accountKey.ToString() + " in ProcessCollectLienAccounts(). " + result.Description);
@@ -1092,7 +1092,7 @@ namespace Welririx.Billing
             }
             else
             {
-                sSkippedThisAccount = true;
+                bSkippedThisAccount = true;
             }
             return result;
         }

@@ -165,7 +165,7 @@ namespace Welririx.Billing
 
             List<int> accountKeys = new List<int>();
 
-            var accountCollection = NewComponent<IAccount>();
+            var account = NewComponent<IAccount>();
 
             if (result.IsSuccess)
             {
@@ -271,7 +271,7 @@ namespace Welririx.Billing
             if (accountKeys.Count > 0 && CanShowRoutesAndCycles)
             {
                 accountSRDataSet = null;
-                result += accountCollection.LoadCycleRoutes(accountKeys, Route, Cycle, ref accountSRDataSet);
+                result += account.LoadCycleRoutes(accountKeys, Route, Cycle, ref accountSRDataSet);
                 if (result.IsSuccess && accountSRDataSet != null && accountSRDataSet.Tables.Count > 0)
                 {
                     for (int i = 0; i < accountSRDataSet.Tables[0].Rows.Count; i++)

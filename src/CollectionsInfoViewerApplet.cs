@@ -171,12 +171,12 @@ namespace Welririx.Billing
             ICollections objCollections = this.CompList.GetByID(m_COLLECTIONS) as ICollections;
 
             // If any one of the items is present enable resolution editing
-            bool isFalse = ((!string.IsNullOrEmpty(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).ToString()))
+            bool isResolutionSet = ((!string.IsNullOrEmpty(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).ToString()))
                 || (!string.IsNullOrEmpty(((Welririx.Core.Business.IComponentCode)objCollections.Resolution).Code.Trim()))
                 || ((Welririx.Billing.ICollectionsBase)objCollections).ResolvedDateTime != Welririx.Core.Business.NullDefault.DateTimeDefault);
 
             // None is set - set default - don't enable edits
-            if (!isFalse)
+            if (!isResolutionSet)
             {
                 result += Page.AddCommand(new CmdSetControlAttribute(m_EditBoxResolution, "DisabledCanEdit", false));
                 result += Page.AddCommand(new CmdSetControlAttribute(m_EditBoxResolvedBy, "DisabledCanEdit", false));
@@ -246,11 +246,11 @@ namespace Welririx.Billing
                 if (result.IsSuccess)
                 {
                     // Check whether the resolved by and resolved date match the latest history entry
-                    bool isFalse = (((Welririx.Resources.IEmployeeBase)objDelinquencyHis.ResolvedBy).EmployeeID.Equals(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).EmployeeID)
+                    bool isUnchanged = (((Welririx.Resources.IEmployeeBase)objDelinquencyHis.ResolvedBy).EmployeeID.Equals(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).EmployeeID)
                         && (objDelinquencyHis.ResolvedDate.Equals(objCollections.ResolvedDateTime)));
 
                     // Unchanged - update the collection only
-                    if (isFalse)
+                    if (isUnchanged)
                     {
                         // Same resolver and date as the newest entry, so only the case row is
                         // updated.

@@ -135,18 +135,18 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            object oAdjustmentTypeMoninker = this.GetStateValue(m_STATE_SchemeCode);
-            string strAdjustmentType = NullDefault.StringDefault;
+            object oSchemeCode = this.GetStateValue(m_STATE_SchemeCode);
+            string strSchemeCode = NullDefault.StringDefault;
             // A missing saved code only means the lookup opened without initial text.
-            if (oAdjustmentTypeMoninker != null)
+            if (oSchemeCode != null)
             {
-                strAdjustmentType = Converter.CastToString(oAdjustmentTypeMoninker);
+                strSchemeCode = Converter.CastToString(oSchemeCode);
                 // The edit box id carries the "SearchEdit_" prefix that PerformSearch also uses,
                 // so both must change together.
                 EditBox ebScheme = (EditBox)this.FindControl("SearchEdit_ebScheme");
                 if (ebScheme != null)
                 {
-                    ebScheme.Text = strAdjustmentType;
+                    ebScheme.Text = strSchemeCode;
                 }
                 else
                 {
@@ -198,10 +198,10 @@ namespace Welririx.Billing
                 dbOperativeCollection.Add(new IDOperativeByCommonID(m_sProductFamily, "DelinquencyScheme.Code", ComparisonOperator.Like, sCode));
             }
 
-            string sCommments = Converter.CastToString(GetControlValueContaining("SearchEdit_ebComments"));
-            if (sCommments.Length > 0)
+            string sComments = Converter.CastToString(GetControlValueContaining("SearchEdit_ebComments"));
+            if (sComments.Length > 0)
             {
-                dbOperativeCollection.Add(new IDOperativeByCommonID(m_sProductFamily, "DelinquencyScheme.Comments", ComparisonOperator.Like, sCommments));
+                dbOperativeCollection.Add(new IDOperativeByCommonID(m_sProductFamily, "DelinquencyScheme.Comments", ComparisonOperator.Like, sComments));
             }
 
             // These two filters are always applied: only schemes whose group setup is marked as a

@@ -724,8 +724,8 @@ namespace Welririx.Billing
                         ArrayList alAccountNumbers = new ArrayList(gridState.SelectedRows.Count);
                         for (int i = 0; i < gridState.SelectedRows.Count; i++)
                         {
-                            int AccountKey = Converter.CastToInt(gridState.SelectedRows[i].Cells["COLLECTIONAccountKey"].Value);
-                            alAccountKeys.Add(AccountKey);
+                            int accountKey = Converter.CastToInt(gridState.SelectedRows[i].Cells["COLLECTIONAccountKey"].Value);
+                            alAccountKeys.Add(accountKey);
 
                             String s = Converter.CastToString(gridState.SelectedRows[i].Cells["COLLECTIONAccountNumber"].Value);                                                    
                             alAccountNumbers.Add(s);
@@ -797,7 +797,7 @@ namespace Welririx.Billing
                     for (int i = 0; i < gridState.SelectedRows.Count; i++)
                     {
                         //1. Load Account
-                        int AccountKey = Converter.CastToInt(gridState.SelectedRows[i].Cells["COLLECTIONAccountKey"].Value);
+                        int accountKey = Converter.CastToInt(gridState.SelectedRows[i].Cells["COLLECTIONAccountKey"].Value);
                         // A null component makes the loop skip the account silently; it is neither
                         // removed nor listed as a failure.
                         IAccount account = this.NewComponent(m_AccountMoniker, this.CurrentUser) as IAccount;
@@ -805,7 +805,7 @@ namespace Welririx.Billing
 
                         if (account != null)
                         {
-                            account.AccountKey = AccountKey;
+                            account.AccountKey = accountKey;
                             Result loadResult = account.LoadByKey();
                             result = result + loadResult;
                             if (loadResult.IsSuccess)
@@ -817,7 +817,7 @@ namespace Welririx.Billing
                             }
                             else
                             {
-                                s = s + AccountKey.ToString() + ", ";
+                                s = s + accountKey.ToString() + ", ";
                             }
                         }
 
