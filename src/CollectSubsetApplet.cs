@@ -241,7 +241,7 @@ namespace Welririx.Billing
                 }
                 // The specific modes load the first account of the list immediately, which
                 // requires a non-empty key list.
-                if (((PageAction)GetStateValue(m_STATE_Action)) == PageAction.CollectSpecific || ((PageAction)GetStateValue(m_STATE_Action)) == PageAction.LienSpecific)
+                if (pAction == PageAction.CollectSpecific || pAction == PageAction.LienSpecific)
                 {
                     ArrayList arAccountKeys = (ArrayList)GetStateValue(m_STATE_AccountKeys);
                     ArrayList arAccountNumbers = (ArrayList)GetStateValue(m_STATE_AccountNumbers);
@@ -310,11 +310,11 @@ namespace Welririx.Billing
                 bool bSchemeHasMilestone = NullDefault.BoolDefault;
                 PageAction paAction = (PageAction)GetStateValue(m_STATE_Action);
                 //begin: validate the entered information and regarding the scheme information
-                IDelinquencySetup delSetup = (NewComponent("Welririx.Billing.DelinquencySetup", CurrentUser) as IDelinquencySetup);
+                IDelinquencySetup delSetup = NewComponent("Welririx.Billing.DelinquencySetup", CurrentUser) as IDelinquencySetup;
                 if (delSetup != null)
                 {
                     DBOperativeCollection opCol = new DBOperativeCollection();
-                    opCol.Add(new IDOperativeByCommonID("Billing", "DelinquencySetup." + "IsCollectionsRecord", ComparisonOperator.Equals, "Y"));
+                    opCol.Add(new IDOperativeByCommonID("Billing", "DelinquencySetup.IsCollectionsRecord", ComparisonOperator.Equals, "Y"));
                     result += delSetup.Load(opCol);
                     if (result.IsSuccess)
                     {
@@ -694,7 +694,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
             bool bSchemeHasMilestone = NullDefault.BoolDefault;
-            IDelinquencyScheme scheme = (NewComponent("Welririx.Billing.DelinquencyScheme", this.CurrentUser) as IDelinquencyScheme);
+            IDelinquencyScheme scheme = NewComponent("Welririx.Billing.DelinquencyScheme", this.CurrentUser) as IDelinquencyScheme;
             if (scheme != null)
             {
                 scheme.Group.GroupKey = p_iGroupKey;
@@ -713,7 +713,7 @@ namespace Welririx.Billing
                     }
                     else
                     {
-                        result += new Result((object)this, CollectSubsetApplet.ResultCodesApplet.NOTFOUNDData, ResultSeverity.Error, "No CollectionsScheme record found in ValidateScheme(). " + result.Description);
+                        result += new Result(this, ResultCodesApplet.NOTFOUNDData, ResultSeverity.Error, "No CollectionsScheme record found in ValidateScheme(). " + result.Description);
                     }
                 }
                 else
@@ -742,7 +742,7 @@ namespace Welririx.Billing
         private Result EnableDisableNavigationButton(string strBtnName, bool bDisable)
         {
             Result result = Result.Success;
-            result += (this.Page).AddCommand(new CmdSetInternalButtonDisabled(strBtnName, bDisable));
+            result += this.Page.AddCommand(new CmdSetInternalButtonDisabled(strBtnName, bDisable));
             return result;
         }
 
@@ -787,7 +787,7 @@ namespace Welririx.Billing
             }
             else
             {
-                r += new Result((object)this, CollectSubsetApplet.ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "Unable to read resource file in DisplayMessage.");
+                r += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "Unable to read resource file in DisplayMessage.");
             }
             return r;
         }
@@ -834,7 +834,7 @@ namespace Welririx.Billing
         private Result RemoveAccountFromCollectionLien(int p_iAccountKey, PageAction p_enAction)
         {
             Result result = Result.Success;
-            IAccount account = (NewComponent(m_ACCOUNT_Moniker, CurrentUser) as IAccount);
+            IAccount account = NewComponent(m_ACCOUNT_Moniker, CurrentUser) as IAccount;
             if (account != null)
             {
                 account.AccountKey = p_iAccountKey;
@@ -1083,7 +1083,7 @@ namespace Welririx.Billing
             {
                 IAccountDelinquency accountDelinquency = ServerApplication.NewComponent<IAccountDelinquency>(this.CurrentUser);
                 //isLien is defined based on whether in the chain of Action
-                bool isLien = ((action == PageAction.Collect || action == PageAction.CollectSpecific) ? false : true);
+                bool isLien = !(action == PageAction.Collect || action == PageAction.CollectSpecific);
                 result += accountDelinquency.InitiateCollectionsForAccount(accountKey, schemeCode, lineItemKeys, CollectionsProcessType.CollectFromAll, status, isLien);
                 if (!result.IsSuccess)
                 {

@@ -139,9 +139,9 @@ namespace Welririx.Billing
                 {
                     // The stored key is round-tripped through a string to an int; a missing state
                     // value would throw here.
-                    int iCollKey = Converter.CastToInt(((Welririx.UI.Web.Applet)this).GetStateValue(m_STATE_CollectionsKey).ToString());
+                    int iCollKey = Converter.CastToInt(this.GetStateValue(m_STATE_CollectionsKey).ToString());
 
-                    ((Welririx.Billing.ICollectionsBase)objCollections).CollectionsKey = iCollKey;
+                    objCollections.CollectionsKey = iCollKey;
                     result += objCollections.LoadByKey();
 
                     if (result.IsSuccess)
@@ -171,9 +171,9 @@ namespace Welririx.Billing
             ICollections objCollections = this.CompList.GetByID(m_COLLECTIONS) as ICollections;
 
             // If any one of the items is present enable resolution editing
-            bool isResolutionSet = ((!string.IsNullOrEmpty(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).ToString()))
-                || (!string.IsNullOrEmpty(((Welririx.Core.Business.IComponentCode)objCollections.Resolution).Code.Trim()))
-                || ((Welririx.Billing.ICollectionsBase)objCollections).ResolvedDateTime != Welririx.Core.Business.NullDefault.DateTimeDefault);
+            bool isResolutionSet = ((!string.IsNullOrEmpty(objCollections.ResolvedBy.ToString()))
+                || (!string.IsNullOrEmpty(objCollections.Resolution.Code.Trim()))
+                || objCollections.ResolvedDateTime != NullDefault.DateTimeDefault);
 
             // None is set - set default - don't enable edits
             if (!isResolutionSet)
@@ -241,12 +241,12 @@ namespace Welririx.Billing
                 IDelinquencyHistory objDelinquencyHis;
 
                 // Loaded last entry of Collection history to load the new entry.
-                result += LoadAccountLatestCollectionHistoryByCollectionKey(((ICollectionsBase)objCollections).CollectionsKey, out objDelinquencyHis);
+                result += LoadAccountLatestCollectionHistoryByCollectionKey(objCollections.CollectionsKey, out objDelinquencyHis);
                 // A failed history load means nothing is saved, not even the case itself.
                 if (result.IsSuccess)
                 {
                     // Check whether the resolved by and resolved date match the latest history entry
-                    bool isUnchanged = (((Welririx.Resources.IEmployeeBase)objDelinquencyHis.ResolvedBy).EmployeeID.Equals(((Welririx.Resources.IEmployeeBase)objCollections.ResolvedBy).EmployeeID)
+                    bool isUnchanged = (objDelinquencyHis.ResolvedBy.EmployeeID.Equals(objCollections.ResolvedBy.EmployeeID)
                         && (objDelinquencyHis.ResolvedDate.Equals(objCollections.ResolvedDateTime)));
 
                     // Unchanged - update the collection only

@@ -357,7 +357,7 @@ namespace Welririx.Billing
 
             // Uses the grid id saved when the grid was set up or when the budget billing warning
             // was shown; this throws if no id was saved.
-            string sGridId = ((object)this.GetStateValue(m_STATE_GridId)).ToString();
+            string sGridId = this.GetStateValue(m_STATE_GridId).ToString();
             GridState gridState;
 
             result = GetGridState(sGridId, out gridState);
